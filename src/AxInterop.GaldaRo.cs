@@ -95,8 +95,7 @@ namespace AxGaldaRo
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("Start", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            bool retVal = this.ocx.Start();
-            return retVal;
+            return this.ocx.Start();
         }
         
         public virtual bool WriteFile(string filename)
@@ -105,8 +104,7 @@ namespace AxGaldaRo
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("WriteFile", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            bool retVal = this.ocx.WriteFile(filename);
-            return retVal;
+            return this.ocx.WriteFile(filename);
         }
         
         public virtual bool WriteString(string text)
@@ -115,8 +113,7 @@ namespace AxGaldaRo
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("WriteString", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            bool retVal = this.ocx.WriteString(text);
-            return retVal;
+            return this.ocx.WriteString(text);
         }
         
         /// <summary>
@@ -129,8 +126,7 @@ namespace AxGaldaRo
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("BMP2GIF", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            bool retVal = this.ocx.BMP2GIF(filename, interleaved);
-            return retVal;
+            return this.ocx.BMP2GIF(filename, interleaved);
         }
         
         public virtual bool WriteResponseHeader(string header)
@@ -139,8 +135,7 @@ namespace AxGaldaRo
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("WriteResponseHeader", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            bool retVal = this.ocx.WriteResponseHeader(header);
-            return retVal;
+            return this.ocx.WriteResponseHeader(header);
         }
         
         public virtual bool BMP2JPEG(string filename)
@@ -155,14 +150,11 @@ namespace AxGaldaRo
             paramsArray[0] = filename;
             paramsArray[1] = System.Reflection.Missing.Value;
             paramsArray[2] = System.Reflection.Missing.Value;
-            object[] temp = paramsArray;
-            Type targetType = typeof(GaldaRo._DWebLink);
-            System.Reflection.MethodInfo method = targetType.GetMethod("BMP2JPEG");
+            System.Reflection.MethodInfo method = typeof(GaldaRo._DWebLink).GetMethod("BMP2JPEG");
             // The three-argument interop signature has no overload taking only a file name, so the
             // call goes through reflection with Missing.Value in the two optional slots; the
             // native control then uses its own defaults for quality and progressive output.
-            bool retVal = ((bool)(method.Invoke(this.ocx, temp)));
-            return retVal;
+            return (bool)method.Invoke(this.ocx, paramsArray);
         }
         
         public virtual bool BMP2JPEG(string filename, object quality, object progressive)
@@ -171,8 +163,7 @@ namespace AxGaldaRo
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("BMP2JPEG", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            bool retVal = this.ocx.BMP2JPEG(filename, quality, progressive);
-            return retVal;
+            return this.ocx.BMP2JPEG(filename, quality, progressive);
         }
         
         /// <summary>
